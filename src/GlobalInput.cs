@@ -33,11 +33,11 @@ public static class GlobalInput
             if(!IsPressedInternal())
             {
                 m_IsContact = false;
+                m_TouchStartedThisFrame = false;
                 return;
             }
             
-            // True only on the first frame of contact. It stays stale after release, but the next
-            // press overwrites it.
+            // True only on the first frame of contact.
             m_TouchStartedThisFrame = !m_IsContact;
 
             m_IsContact = true;
