@@ -39,7 +39,6 @@ namespace UnityEngine
             foreach (var component in s_Components)
                 Destroy(component.gameObject);
             Flush();
-            s_Unstarted.Clear();
             Time.time = Time.unscaledTime = s_FixedTime = 0;
 
             foreach (var type in scripts.GetTypes())
@@ -137,8 +136,8 @@ namespace UnityEngine
                 var component = s_Unstarted[0];
                 s_Unstarted.RemoveAt(0);
                 Call(component, "Start");
-                Flush();
             }
+            Flush();
 
             foreach (var component in s_Components.ToList())
                 Call(component, message);
