@@ -26,12 +26,15 @@ public class PlayerController : OrbitalBehaviour
     private bool m_HasFreeHitActive;
     private bool m_HasInvincibility;
     private bool m_KillingItself;
+    private Color m_ModifierTextColor;
+    private Coroutine m_ModifierFade;
 
     void Start()
     {
         // Takes the larger of the floor and the value stored in PlayerPrefs.
         s_HighScore = Mathf.Max(s_HighScore, PlayerPrefs.GetInt("HighScore", 0));
         Instance = this;
+        m_ModifierTextColor = m_ModifierText.color;
         BehaviourManager.SetPlayer(this);
         RegisterObject(new OrbitalInitializer()
         {
@@ -124,8 +127,8 @@ public class PlayerController : OrbitalBehaviour
 
         m_ModifierText.transform.position = start;
 
-        var startColor = m_ModifierText.color;
-        var endColor = m_ModifierText.color;
+        var startColor = m_ModifierTextColor;
+        var endColor = m_ModifierTextColor;
         endColor.a = 0;
 
         for(float lerp = 0; lerp < 1; lerp += Time.deltaTime / 2f)
@@ -171,7 +174,9 @@ public class PlayerController : OrbitalBehaviour
             // The cast relies on only PlayerModifier objects carrying this tag.
             var modifier = (PlayerModifier)other;
             m_ModifierText.text = PlayerModifier.ModifierToString(modifier.Modifier);
-            StartCoroutine(OnModiferPickup());
+            if(m_ModifierFade != null)
+                StopCoroutine(m_ModifierFade);
+            m_ModifierFade = StartCoroutine(OnModiferPickup());
 
             switch(modifier.Modifier)
             {

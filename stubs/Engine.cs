@@ -13,7 +13,7 @@ namespace UnityEngine
         public const float FixedStep = 0.02f;
         private const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-        private class Routine
+        private class Routine : Coroutine
         {
             public MonoBehaviour Owner;
             public IEnumerator Body;
@@ -101,12 +101,15 @@ namespace UnityEngine
                 s_Doomed.Add(obj);
         }
 
-        internal static void StartCoroutine(MonoBehaviour owner, IEnumerator body)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator body)
         {
             var routine = new Routine { Owner = owner, Body = body };
             s_Routines.Add(routine);
             Advance(routine);
+            return routine;
         }
+
+        internal static void StopCoroutine(Coroutine routine) => s_Routines.Remove((Routine)routine);
 
         private static void Advance(Routine routine)
         {

@@ -103,6 +103,11 @@ namespace UnityEngine
         /// <summary>
         /// Runs the routine at once up to its first yield; it stops when this object is destroyed.
         /// </summary>
-        public void StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
+        public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
+
+        /// <summary>
+        /// The routine runs no further; one that has ended is left as it is.
+        /// </summary>
+        public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(routine);
     }
 }

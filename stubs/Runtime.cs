@@ -76,6 +76,11 @@ namespace UnityEngine
         public WaitForSecondsRealtime(float seconds) { this.seconds = seconds; }
     }
 
+    public class Coroutine
+    {
+        internal Coroutine() { }
+    }
+
     public sealed class WaitForFixedUpdate { }
     public sealed class WaitForEndOfFrame { }
 

@@ -276,10 +276,8 @@ public class GameTests
         Run(1);
         Assert.InRange(m_Scene.ModifierText.color.a, 0.4f, 0.6f);
         Assert.InRange(Distance(m_Scene.ModifierText), distance - 1.6f, distance - 1.4f);
-        Run(1.2f);
-        Assert.Equal("", m_Scene.ModifierText.text);
-        Assert.Equal(1, m_Scene.ModifierText.color.a);
 
+        // A second pickup while the first text fades: its text shows in full and fades on its own.
         AwayFromRingRemoval();
         PlaceModifier(Modifiers.ClearAllEnemies);
         var enemies = Engine.Live<EnemyController>();
@@ -288,6 +286,12 @@ public class GameTests
         Assert.NotEmpty(enemies);
         Assert.Empty(enemies.Intersect(Engine.Live<EnemyController>()));
         Assert.Equal(score + enemies.Count, PlayerController.s_PlayerScore);
+        Run(1.2f);
+        Assert.Equal("Clear all enemies", m_Scene.ModifierText.text);
+        Assert.InRange(m_Scene.ModifierText.color.a, 0.3f, 0.5f);
+        Run(1);
+        Assert.Equal("", m_Scene.ModifierText.text);
+        Assert.Equal(1, m_Scene.ModifierText.color.a);
     }
 
     [Fact]
