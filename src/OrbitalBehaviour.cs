@@ -21,6 +21,7 @@ public class OrbitalBehaviour : MonoBehaviour
         /// flush the old rings quickly, and 1 in normal play.
         /// </summary>
         private float m_LocalDeltaTimeScale = 1f;
+        private int m_TimeScaleResets;
         private float m_TimeOfLastRingSpawn;
         private int m_LastGeneratedRing;
         
@@ -45,16 +46,22 @@ public class OrbitalBehaviour : MonoBehaviour
 
         /// <summary>
         /// Boost phases are undone by division, so overlapping boosts compose. For example, 1 × 1.5
-        /// × 1.5 = 2.25 falls back to 1 once both have finished.
+        /// × 1.5 = 2.25 falls back to 1 once both have finished. A restart sets the scale outright,
+        /// so a boost that a restart has reset ends there.
         /// </summary>
         public static IEnumerator StartPlayerSpeedupModifier()
         {
+            int resets = Instance.m_TimeScaleResets;
             Instance.m_LocalDeltaTimeScale *= 1.5f;
             yield return new WaitForSeconds(10f);
+            if(resets != Instance.m_TimeScaleResets)
+                yield break;
             Instance.m_LocalDeltaTimeScale /= 1.5f;
 
             Instance.m_LocalDeltaTimeScale *= 2f;
             yield return new WaitForSeconds(5f);
+            if(resets != Instance.m_TimeScaleResets)
+                yield break;
             Instance.m_LocalDeltaTimeScale /= 2f;
 
             yield break;
@@ -96,6 +103,7 @@ public class OrbitalBehaviour : MonoBehaviour
             Instance.m_IsSimulationRunning = false;
             Instance.m_AllowPlayerInput = false;
             Instance.m_LocalDeltaTimeScale = 7f;
+            Instance.m_TimeScaleResets++;
 
             for(int idx = 0; idx < BehaviourManager.CirclePoints; idx++) 
             {
@@ -115,6 +123,7 @@ public class OrbitalBehaviour : MonoBehaviour
             Instance.m_IsSimulationRunning = true;
             Instance.m_AllowPlayerInput = true;
             Instance.m_LocalDeltaTimeScale = 1f;
+            Instance.m_TimeScaleResets++;
         }
 
         private void SpawnNewRing()

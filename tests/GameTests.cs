@@ -313,6 +313,10 @@ public class GameTests
     public void OverlappingBoostsReturnTheSpeedToWhereItWas()
     {
         Start(4);
+        // A restart sets the speed outright, so a boost that it cuts short changes it no more.
+        Pick(Modifiers.SpeedUp);
+        Hit();
+        Run(3.5f);
         Pick(Modifiers.SpeedUp);
         Run(2);
         Pick(Modifiers.SpeedUp);
