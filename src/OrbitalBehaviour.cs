@@ -200,6 +200,7 @@ public class OrbitalBehaviour : MonoBehaviour
             foreach(var rToDest in ringsToRemove)
             {
                 m_Rings.Remove(rToDest);
+                Destroy(rToDest.GetComponentInChildren<LineRenderer>().material);
                 Destroy(rToDest.gameObject);
             }
 

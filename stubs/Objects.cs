@@ -26,9 +26,14 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Deferred until the current pass of the frame ends.
+        /// A GameObject goes once the current pass of the frame ends; other objects hold nothing of the
+        /// engine's here.
         /// </summary>
-        public static void Destroy(GameObject obj) => Engine.Destroy(obj);
+        public static void Destroy(Object obj)
+        {
+            if (obj is GameObject gameObject)
+                Engine.Destroy(gameObject);
+        }
 
         /// <summary>
         /// Only one scene is ever loaded, so there is no scene change for the object to survive.

@@ -7,7 +7,7 @@ namespace UnityEngine
         public static Shader Find(string name) => new Shader();
     }
 
-    public class Material
+    public class Material : Object
     {
         public Color color = Color.white;
         public Material(Shader shader) { }
