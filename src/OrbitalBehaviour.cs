@@ -27,7 +27,7 @@ public class OrbitalBehaviour : MonoBehaviour
         
         private OrbitalBehaviour m_PlayerInstance;
 
-        private GameObject m_ModiferParent;
+        private GameObject m_ModifierParent;
         private GameObject m_EnemyParent;
         private GameObject m_RingParent;
         
@@ -78,9 +78,9 @@ public class OrbitalBehaviour : MonoBehaviour
             // The restart coroutine starts before the parent objects exist. It only reaches the
             // spawning code after waiting, so the parents are ready in time.
             Instance.StartCoroutine(RestartSimulation());
-            Instance.m_ModiferParent = new GameObject("ModifierParent");
-            Instance.m_EnemyParent   = new GameObject("EnemyHolder");
-            Instance.m_RingParent    = new GameObject("RingHolder");
+            Instance.m_ModifierParent = new GameObject("ModifierParent");
+            Instance.m_EnemyParent    = new GameObject("EnemyHolder");
+            Instance.m_RingParent     = new GameObject("RingHolder");
         }
 
         private void PrecalculatePositions()
@@ -152,7 +152,7 @@ public class OrbitalBehaviour : MonoBehaviour
             m_CurrentRingAllowsSpawning = Random.Range(0, 25) != 0;
 
             if(!m_CurrentRingAllowsSpawning && m_AllowPlayerInput)
-                Instantiate(Settings.Instance.ModifierPrefab, m_ModiferParent.transform);
+                Instantiate(Settings.Instance.ModifierPrefab, m_ModifierParent.transform);
         }
 
         private void Update()

@@ -116,7 +116,7 @@ public class PlayerController : OrbitalBehaviour
         m_HasInvincibility = false;
     }
 
-    private IEnumerator OnModiferPickup()
+    private IEnumerator OnModifierPickup()
     {
         var start = TranslateToVector3();
         // The text drifts 3 units toward and past the centre while it fades over about 2 s.
@@ -176,7 +176,7 @@ public class PlayerController : OrbitalBehaviour
             m_ModifierText.text = PlayerModifier.ModifierToString(modifier.Modifier);
             if(m_ModifierFade != null)
                 StopCoroutine(m_ModifierFade);
-            m_ModifierFade = StartCoroutine(OnModiferPickup());
+            m_ModifierFade = StartCoroutine(OnModifierPickup());
 
             switch(modifier.Modifier)
             {
