@@ -89,8 +89,8 @@ public class OrbitalBehaviour : MonoBehaviour
 
             for(int i = 0; i < m_PrecalculatedPositions.Length; i++)
             {
-                m_PrecalculatedPositions[i] = new Vector3(Mathf.Cos(Mathf.Deg2Rad * (359.0f / (float)CirclePoints) * i), 
-                                                          Mathf.Sin(Mathf.Deg2Rad * (359.0f / (float)CirclePoints) * i), 0.0f);
+                m_PrecalculatedPositions[i] = new Vector3(Mathf.Cos(Mathf.Deg2Rad * (359.0f / CirclePoints) * i), 
+                                                          Mathf.Sin(Mathf.Deg2Rad * (359.0f / CirclePoints) * i), 0.0f);
             }
         }
 
