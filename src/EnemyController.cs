@@ -15,9 +15,9 @@ public class EnemyController : OrbitalBehaviour
     /// </summary>
     public static void KillAllEnemies()
     {
-        foreach(var x in Instances)
+        foreach(var enemy in Instances)
         {
-            Destroy(x.gameObject);
+            Destroy(enemy.gameObject);
             PlayerController.s_PlayerScore++;
         }
 
